@@ -1,0 +1,9 @@
+namespace RemoteControl.MSPA.Actions
+{
+    public enum ActionMode
+    {
+        Unknown,
+        Install, 
+        Uninstall
+    }
+}

@@ -1,0 +1,10 @@
+using System.Threading.Tasks;
+
+namespace RemoteControl.MSPA.Actions
+{
+    public interface IAction
+    {
+        string Name { get; }
+        Task<ActionStatus> Execute(IActionContext context);
+    }
+}

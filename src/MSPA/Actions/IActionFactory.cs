@@ -1,0 +1,7 @@
+namespace RemoteControl.MSPA.Actions
+{
+    public interface IActionFactory
+    {
+        IAction GetAction(ActionMode mode);
+    }
+}

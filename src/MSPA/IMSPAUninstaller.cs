@@ -1,0 +1,7 @@
+namespace RemoteControl.MSPA
+{
+    public interface IMSPAUninstaller
+    {
+        MSPAProcessReturnInfo Uninstall();
+    }
+}

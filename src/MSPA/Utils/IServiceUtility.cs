@@ -1,0 +1,10 @@
+using System.ServiceProcess;
+
+namespace RemoteControl.MSPA.Utils
+{
+    public interface IServiceUtility
+    {
+        bool IsServiceInstalled(string serviceName);
+        ServiceControllerStatus GetServiceStatus(string serviceName);
+    }
+}
