@@ -1,5 +1,3 @@
-using dradaria.agent.framework.RecoveryChannel.Notifications;
-
 namespace RemoteControl
 {
     using System.Security.Cryptography;

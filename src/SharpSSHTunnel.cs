@@ -193,7 +193,7 @@ namespace RemoteControl
 
                 result = false;
 
-                if (exc.Message == "Authentication failure")
+                if (exc is SshAuthenticationException)
                 {
                     tunnelConnectionResult = TunnelConnectionResult.AuthenticationFailure;
                 }

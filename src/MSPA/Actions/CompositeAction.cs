@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using com.nable.agent.framework;
+using dradaria.agent.framework;
 using log4net;
 
 namespace RemoteControl.MSPA.Actions

@@ -1,5 +1,5 @@
 using System;
-using com.nable.agent.framework;
+using dradaria.agent.framework;
 using log4net;
 using System.IO;
 using System.Threading.Tasks;
