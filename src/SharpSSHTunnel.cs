@@ -152,6 +152,7 @@ namespace RemoteControl
 
                 // Connect Session
                 this.session = new SshClient(connectionInfo);
+                this.session.HostKeyReceived += (sender, e) => CheckHostKey(this.tunnelInfo.ServerHost, e);
 
                 logger.Debug("Connect(): Initiating connection");
                 if (logMessages != null) { logMessages.WriteLine("Connect(): Initiating connection"); }
@@ -263,6 +264,40 @@ namespace RemoteControl
             this.OnSessionDisConnected();
         }
 
+        private static readonly object knownHostsLock = new object();
+
+        /// <summary>
+        /// Trusts the key that <paramref name="host"/> presents only if it is the one recorded for that host in the
+        /// known_hosts file beside the program (OpenSSH's format). The key of a host seen for the first time is recorded.
+        /// </summary>
+        internal static void CheckHostKey(string host, HostKeyEventArgs e)
+        {
+            string knownHostsFile = Path.Combine(AppContext.BaseDirectory, "known_hosts");
+            string hostKey = Convert.ToBase64String(e.HostKey);
+            lock (knownHostsLock)
+            {
+                bool hostIsKnown = false;
+                e.CanTrust = false;
+                if (File.Exists(knownHostsFile))
+                {
+                    foreach (string line in File.ReadAllLines(knownHostsFile))
+                    {
+                        string[] fields = line.Split(' ');
+                        if (fields.Length > 2 && fields[0] == host)
+                        {
+                            hostIsKnown = true;
+                            e.CanTrust |= fields[2] == hostKey;
+                        }
+                    }
+                }
+                if (!hostIsKnown)
+                {
+                    File.AppendAllText(knownHostsFile, String.Format("{0} {1} {2}{3}", host, e.HostKeyName, hostKey, Environment.NewLine));
+                    e.CanTrust = true;
+                }
+            }
+        }
+
         public void Close()
         {
 
@@ -368,6 +403,7 @@ namespace RemoteControl
                             new PasswordAuthenticationMethod(user, usrInfo.Password)
                             );
                         var sshSession = new SshClient(connectionInfo);
+                        sshSession.HostKeyReceived += (sender, e) => SharpSSHTunnel.CheckHostKey(host, e);
 
 
                         sshSession.Connect();

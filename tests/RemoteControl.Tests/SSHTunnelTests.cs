@@ -119,6 +119,19 @@ namespace RemoteControl.Tests
             missingKey.PrivateKeyDirectory = Directory.CreateTempSubdirectory().FullName;
             Assert.Equal(TunnelConnectionResult.UnknownFailure,
                 new SharpSSHTunnel(4, RemoteControlType.Other, missingKey).Connect(AuthenticationMode.Key));
+
+            var knownHosts = Path.Combine(AppContext.BaseDirectory, "known_hosts");
+            var recorded = File.ReadAllText(knownHosts);
+            File.WriteAllText(knownHosts, "127.0.0.1 " + File.ReadAllText(Path.Combine(KeyDirectory, "id_ed25519.pub")));
+            try
+            {
+                Assert.Equal(TunnelConnectionResult.UnknownFailure,
+                    new SharpSSHTunnel(6, RemoteControlType.Other, Info(FreePort())).Connect(AuthenticationMode.Password));
+            }
+            finally
+            {
+                File.WriteAllText(knownHosts, recorded);
+            }
         }
 
         [Fact]
