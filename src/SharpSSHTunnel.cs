@@ -229,7 +229,7 @@ namespace RemoteControl
             }
         }
 
-        private void OnSessionDisConnected()
+        private void OnSessionDisconnected()
         {
             try
             {
@@ -261,7 +261,7 @@ namespace RemoteControl
 
         public void Disconnect()
         {
-            this.OnSessionDisConnected();
+            this.OnSessionDisconnected();
         }
 
         private static readonly object knownHostsLock = new object();
