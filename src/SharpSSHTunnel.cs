@@ -129,9 +129,7 @@ namespace RemoteControl
                     else
                     {
                         byte[] inputKey = System.Text.Encoding.Default.GetBytes(this.tunnelInfo.OpenSSHStylePrivateKey);
-                        var debugMessage = new System.Text.StringBuilder();
-                        debugMessage.AppendLine("Using the supplied private key");
-                        logger.Debug(debugMessage.ToString());
+                        logger.Debug("Using the supplied private key");
                         connectionInfo = new ConnectionInfo(
                             this.tunnelInfo.ServerHost,
                             this.tunnelInfo.SSHUsername,
@@ -241,8 +239,7 @@ namespace RemoteControl
                     {
                         this.session.Disconnect();
                     }
-                    var isConnected = this.session.IsConnected;
-                    this.logger.InfoFormat("isConnected = {0}", isConnected);
+                    this.logger.InfoFormat("isConnected = {0}", this.session.IsConnected);
                 }
                 if (this.TunnelDisconnected != null)
                 {
