@@ -360,13 +360,13 @@ namespace RemoteControl
         {
             static void Main(string[] args)
             {
-                System.String host = "[machine with ssh server]";
-                System.String user = "[username]";
+                string host = "[machine with ssh server]";
+                string user = "[username]";
                 while (true)
                 {
 
-                    System.Console.WriteLine("===Enter to connect===");
-                    System.Console.ReadLine();
+                    Console.WriteLine("===Enter to connect===");
+                    Console.ReadLine();
                     try
                     {
                         if (args.Length > 0)
@@ -406,7 +406,7 @@ namespace RemoteControl
                         sshSession.Connect();
                         Console.WriteLine("Connected");
 
-                        var fPortRemote = new Renci.SshNet.ForwardedPortRemote(5000, "localhost", 3389);
+                        var fPortRemote = new ForwardedPortRemote(5000, "localhost", 3389);
                         sshSession.AddForwardedPort(fPortRemote);
                         fPortRemote.Start();
 
